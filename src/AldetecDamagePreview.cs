@@ -1,0 +1,6 @@
+using BepInEx;
+using HarmonyLib;
+
+namespace FtkDamagePreview
+{
+}
