@@ -7,16 +7,13 @@ namespace BepInEx
     [System.AttributeUsage(System.AttributeTargets.Class)]
     public sealed class BepInPlugin : System.Attribute
     {
+        // Only the name is kept: the logger is named after it.
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
             this.Name = Name;
-            this.Version = new System.Version(Version);
         }
 
-        public string GUID { get; private set; }
         public string Name { get; private set; }
-        public System.Version Version { get; private set; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
