@@ -76,15 +76,18 @@ namespace FtkDamagePreview.Tests
             get { return output.ToString(); }
         }
 
-        // What the panel draws in one frame: LateUpdate, then OnGUI under a Repaint event.
+        // One frame of the player loop: LateUpdate, then OnGUI under a Repaint event.
+        internal void RunFrame()
+        {
+            host.SendMessage("LateUpdate");
+            Event.current = new Event { type = EventType.Repaint };
+            host.SendMessage("OnGUI");
+        }
+
+        // The texts that the panel draws in one frame.
         internal List<string> Frame()
         {
-            return Labels(() =>
-            {
-                host.SendMessage("LateUpdate");
-                Event.current = new Event { type = EventType.Repaint };
-                host.SendMessage("OnGUI");
-            });
+            return Labels(RunFrame);
         }
 
         internal List<string> Labels(Action draw)

@@ -156,7 +156,7 @@ namespace FtkDamagePreview.Tests
             battle.Info.screenRect = left < 0F ? new UnityEngine.Rect(0F, 0F, width, height)
                 : new UnityEngine.Rect(left, 400F, 300F, 300F);
             battle.Stance.DisplayBattleActionInfo(battle.Normal, true);
-            var lines = battle.Lines(() => battle.Frame());
+            var lines = battle.Lines(battle.RunFrame);
             Assert.StartsWith(first + ": Avg", lines[0]);
         }
     }
