@@ -85,7 +85,7 @@ namespace FtkDamagePreview
                         // Distract and Royal Drool turn a pass into a fail and Encourage a fail
                         // into a pass; the five parts add back up to value.
                         var distracted = (branch & 1) == 0 ? pass * rules.Distract : 0D;
-                        var drooled = (branch & 4) == 0 ? (pass - distracted) * rules.RoyalDroll : 0D;
+                        var drooled = (branch & 4) == 0 ? (pass - distracted) * rules.RoyalDrool : 0D;
                         var encouraged = (branch & 2) == 0 ? fail * rules.Encourage : 0D;
                         next[success, branch | 1] += distracted;
                         next[success, branch | 4] += drooled;

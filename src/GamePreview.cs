@@ -161,7 +161,7 @@ namespace FtkDamagePreview
                 ? HauntManager.GetHaunt(HauntManager.Scourge.Royal) : null;
             // Royal Drool counts only while its scourge is active and cooled down.
             if (royal != null && royal.IsScourgeCooledDown())
-                rules.RoyalDroll = DamageDistribution.ClampProbability(royal.GetHauntDBEntry().m_AbilityChance);
+                rules.RoyalDrool = DamageDistribution.ClampProbability(royal.GetHauntDBEntry().m_AbilityChance);
             return rules;
         }
 

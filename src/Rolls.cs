@@ -8,7 +8,7 @@ namespace FtkDamagePreview
         internal float Skill;
         internal bool Illuminated, Darkness, Shocked;
         internal float Critical, CalledShot, Justice, BlackHole;
-        internal double Encourage, Distract, RoyalDroll;
+        internal double Encourage, Distract, RoyalDrool;
     }
 
     // Enemy values needed after one roll outcome is known.

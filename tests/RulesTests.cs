@@ -50,7 +50,7 @@ namespace FtkDamagePreview.Tests
             var outcomes = DamageDistribution.Roll(new RollRules
             {
                 Slots = 2, Skill = skill, Focus = focus, Illuminated = illuminated, Darkness = darkness,
-                Shocked = shocked, Encourage = encourage, Distract = distract, RoyalDroll = drool,
+                Shocked = shocked, Encourage = encourage, Distract = distract, RoyalDrool = drool,
             });
             var expected = new[] { none, one, two };
             for (var successes = 0; successes <= 2; successes++)
