@@ -158,18 +158,18 @@ namespace FtkDamagePreview
                 var hitChance = outcome.Probability * (1D - evasion);
                 var damage = GetDamage(outcome, slots, attack, target);
                 result.Add(0, outcome.Probability * evasion, target.Health);
-                var charmed = 0D;
+                var affected = 0D;
                 if ((!attack.RequiresPerfect || perfect) && (damage > 0 || attack.Harmless))
-                    charmed = hitChance * target.EffectChance.GetValueOrDefault();
+                    affected = hitChance * target.EffectChance.GetValueOrDefault();
                 // Against a reflecting enemy only a non-lethal petrify counts, and only in the
                 // share where the effect lands.
                 if (target.Reflecting && damage > 0)
                 {
                     if (attack.Petrify && damage < target.Health)
                     {
-                        result.Add(damage, charmed, target.Health);
-                        result.Add(0, hitChance - charmed, target.Health);
-                        result.EffectChance += charmed;
+                        result.Add(damage, affected, target.Health);
+                        result.Add(0, hitChance - affected, target.Health);
+                        result.EffectChance += affected;
                     }
                     else
                         result.Add(0, hitChance, target.Health);
@@ -178,7 +178,7 @@ namespace FtkDamagePreview
                 {
                     result.Add(damage, hitChance, target.Health);
                     if (damage < target.Health)
-                        result.EffectChance += charmed;
+                        result.EffectChance += affected;
                 }
             }
             return result;
