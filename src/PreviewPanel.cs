@@ -35,20 +35,20 @@ namespace FtkDamagePreview
             // Header, one column title row, one row per damage value, then 8 of padding; with no
             // effect and three values that is 35 + 80 + 8 = 123.
             int height = headerHeight + Row * (1 + dist.Damage.Count) + 8;
-            int extraY = height;
+            int panelHeight = height;
             if (targets.Count > 1)
-                extraY += 12 + Row * targets.Count;
+                panelHeight += 12 + Row * targets.Count;
 
             // Scale follows screen height within 0.75 to 1.25 but shrinks so the whole panel fits
-            // with 12 pixels each side; at 1920x1080 with extraY 300 it is 1.2.
+            // with 12 pixels each side; at 1920x1080 with panelHeight 300 it is 1.2.
             float scale = Mathf.Min(
                 Mathf.Clamp(Screen.height / 900f, 0.75f, 1.25f),
-                Mathf.Min((Screen.width - 24f) / Width, (Screen.height - 24f) / extraY));
+                Mathf.Min((Screen.width - 24f) / Width, (Screen.height - 24f) / panelHeight));
             // A screen smaller than the 24 pixel margin gives a scale of zero or less, so nothing
             // is drawn.
             if (scale <= 0)
                 return;
-            Vector2 position = Place(anchor, Width * scale, extraY * scale);
+            Vector2 position = Place(anchor, Width * scale, panelHeight * scale);
             Matrix4x4 prev = GUI.matrix;
             Color color = GUI.color;
             GUI.matrix = Matrix4x4.TRS(
@@ -57,7 +57,7 @@ namespace FtkDamagePreview
             // even after the early return below.
             try
             {
-                DrawFrame(extraY);
+                DrawFrame(panelHeight);
                 Label(12, 11, 98, "Avg " + dist.ExpectedDamage.ToString("0.0"), 13, Text);
                 Label(113, 11, 96, "Kill " + Percent(dist.KillChance), 13, Lethal);
                 Label(218, 11, 96, "Perfect " + Percent(dist.PerfectChance), 13, Text, true);
