@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace FtkDamagePreview
 {
     // Weapon information that does not depend on the enemy.
@@ -30,9 +33,9 @@ namespace FtkDamagePreview
         }
 
         // Branch bits: 1 Distract used, 2 Encourage used, 4 Royal Drool used.
-        internal static System.Collections.Generic.List<RollOutcome> Roll(RollRules rules)
+        internal static List<RollOutcome> Roll(RollRules rules)
         {
-            var outcomes = new System.Collections.Generic.List<RollOutcome>();
+            var outcomes = new List<RollOutcome>();
             // Critical, Called Shot and Justice are exclusive, each taken from what the earlier
             // ones left: 0.1, 0.1 and 0.15 give 0.1, 0.09, 0.1215 and 0.6885 normal.
             var critical = ClampProbability(rules.Critical);
@@ -51,7 +54,7 @@ namespace FtkDamagePreview
             return outcomes;
         }
 
-        private static void AddSlotOutcomes(System.Collections.Generic.List<RollOutcome> outcomes,
+        private static void AddSlotOutcomes(List<RollOutcome> outcomes,
             RollRules rules, double probability, bool critical, bool justice)
         {
             if (probability <= 0D)
@@ -98,7 +101,7 @@ namespace FtkDamagePreview
                 current = next;
                 next = swap;
                 // The reused buffer must be empty before the next slot adds into it.
-                System.Array.Clear(next, 0, next.Length);
+                Array.Clear(next, 0, next.Length);
             }
             for (var success = 0; success <= rules.Slots; success++)
             {
@@ -129,7 +132,7 @@ namespace FtkDamagePreview
         }
 
         internal static DamageDistribution Calculate(int slots,
-            System.Collections.Generic.IList<RollOutcome> outcomes, AttackRules attack, TargetRules target)
+            IList<RollOutcome> outcomes, AttackRules attack, TargetRules target)
         {
             var result = new DamageDistribution();
             foreach (var outcome in outcomes)
@@ -194,14 +197,14 @@ namespace FtkDamagePreview
             var critical = outcome.Critical ? RoundDamage(normal * attack.CriticalBonus) : 0;
             // Ignoring defense drops only positive defense; negative defense still adds damage.
             var defense = attack.IgnoreDefense && (!attack.RequiresPerfect ||
-                outcome.Successes == slots) ? System.Math.Min(0, target.Defense) : target.Defense;
+                outcome.Successes == slots) ? Math.Min(0, target.Defense) : target.Defense;
             var frozen = RoundDamage(normal * target.FrozenMultiplier);
             var damage = frozen + critical - defense;
-            return System.Math.Max(0, System.Math.Min(target.Physical ? 1000 : int.MaxValue, damage));
+            return Math.Max(0, Math.Min(target.Physical ? 1000 : int.MaxValue, damage));
         }
 
-        internal readonly System.Collections.Generic.SortedDictionary<int, double> Damage =
-            new System.Collections.Generic.SortedDictionary<int, double>();
+        internal readonly SortedDictionary<int, double> Damage =
+            new SortedDictionary<int, double>();
 
         private void Add(int damage, double probability, int health)
         {
@@ -220,7 +223,7 @@ namespace FtkDamagePreview
 
         internal static double ClampProbability(double probability)
         {
-            return System.Math.Max(0D, System.Math.Min(1D, probability));
+            return Math.Max(0D, Math.Min(1D, probability));
         }
 
         // Rounds half away from zero.
