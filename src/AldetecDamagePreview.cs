@@ -1,6 +1,0 @@
-using BepInEx;
-using HarmonyLib;
-
-namespace FtkDamagePreview
-{
-}
